@@ -53,7 +53,7 @@ namespace JumpTrack.Core
 
         //This function logs the API call by storing information in the APIIntegrateLog and 
         //also creates a JumpTrack Log Entry
-        public static int API(string APISource, string URL, string method, string statusCode, string statusText, string body, string responseText, string errorMessage)
+        public static int API(string APISource, string URL, string method, string statusCode, string statusText, string body, string responseText, string errorMessage = "")
         {
             // The API row is written first so its id can link the general log entry to it.
             int apilogid = InsertAPI_Log(APISource, URL, method, statusCode, statusText, body, responseText, errorMessage);

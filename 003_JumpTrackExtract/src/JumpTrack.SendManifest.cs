@@ -18,6 +18,7 @@ using System.Xml.Serialization;
 using Crypto.Crypto;
 using JumpTrack.Core;
 using JumpTrackExtract.Models;
+using cn = JumpTrack.Core.Database;
 
 
 namespace JumpTrackExtract
@@ -277,15 +278,15 @@ namespace JumpTrackExtract
 
                     // A reply that is not XML makes Parse throw, and the general catch logs it.
                     XElement xelement = XElement.Parse(jtResponse);
-                    // Element returns null when a child is absent, so a reply without success, or
-                    // without the results/manifest/delivery path, ends in NullReferenceException
-                    // and is logged by the general catch.
+                    // Element returns null when a child is absent, so a reply without success ends
+                    // in NullReferenceException and is logged by the general catch; an error reply
+                    // has no results/manifest/delivery path and leaves action null.
                     string success = xelement.Element("success").Value;
 
 
 
 
-                    var action = xelement.Element("results").Element("manifest").Element("delivery").Attribute("op").Value;
+                    var action = xelement.Element("results")?.Element("manifest")?.Element("delivery")?.Attribute("op")?.Value;
 
 
                     test = HttpUtility.UrlEncode(utf8EncodedData);
@@ -330,7 +331,7 @@ namespace JumpTrackExtract
                         Log.Error("Submit to JumpTrack", "JumpTrackSendManifest.cs", msg1, msg2, logId);
                     }
 
-                    if (success == "full" && status == HttpStatusCode.OK && action == "ignore")
+                    else if (success == "full" && status == HttpStatusCode.OK && action == "ignore")
                     // if the response was 200 but they did not except it as a new order and are just ignoring it
                     {
                         msg1 = order.stop.delivery.id;

@@ -27,7 +27,7 @@ namespace JumpTrackExtract
         static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
             var ex = (Exception)e.ExceptionObject;
-            Log.Error("Submit to JumpTrack", "Program.cs", ex.Message + " " + ex.StackTrace, JumpTrackSendManifest.ApplicationPath);
+            Log.Error("Submit to JumpTrack", "Program.cs", ex.Message + " " + ex.StackTrace, JumpTrackSendManifest.ApplicationPath, 0);
         }
 
     }

@@ -19,6 +19,7 @@ using System.Xml.Linq;
 using System.Linq;
 using System.Xml.XPath;
 using System.Net.Http.Headers;
+using cn = JumpTrack.Core.Database;
 
 namespace JumpTrackUpdate
 {
