@@ -251,8 +251,10 @@ namespace JumpTrackUpdate
                 XElement xdoc = XElement.Parse(jtClientResult);
                 // This is a second POST of the same URL with an empty body, used only to get a
                 // status code for the API log. It blocks, and a failure here throws WebException
-                // after the first response has already been read.
-                HttpStatusCode statusCode = ((HttpWebResponse)jtRequest.GetResponse()).StatusCode;
+                // after the first response has already been read. The response is closed, or its
+                // connection stays taken and a later request waits for a free one.
+                HttpStatusCode statusCode;
+                using (var statusResponse = (HttpWebResponse)jtRequest.GetResponse()) statusCode = statusResponse.StatusCode;
 
                 //Check if response results returned a report with a delivery-stop line - indicating that the deliver was successful at the least some of what was ordered
                 var reportResults = xdoc.Elements("results").Elements("report").Elements("stop-notification").Elements("delivery-stop");

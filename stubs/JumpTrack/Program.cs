@@ -10,7 +10,6 @@
 //     "partialReason":".."} (photo, note and partialReason optional).
 //   GET /images/<n>.<format>  serves the images that stops carry; GET /deliveries/<id> a stored delivery.
 // Usage: JumpTrack PORT USERID PASSWORD
-using System.Net;
 using System.Text;
 using System.Text.Json;
 using System.Xml.Linq;
@@ -21,43 +20,34 @@ string baseUrl = "http://127.0.0.1:" + port + "/";
 var deliveries = new Dictionary<string, XElement>();
 var stops = new List<(XElement Stop, bool Reported)>();
 var images = new List<(string Base64, string Format)>();
-var listener = new HttpListener();
-listener.Prefixes.Add(baseUrl);
-listener.Start();
-Console.WriteLine("JumpTrack stand-in listening on " + baseUrl);
-
-while (true)
+var app = WebApplication.Create();
+app.Urls.Add(baseUrl);
+app.Run(async context =>
 {
-    HttpListenerContext context = listener.GetContext();
-    try
+    string body = await new StreamReader(context.Request.Body, Encoding.UTF8).ReadToEndAsync();
+    lock (deliveries)
     {
-        Handle(context);
+        Handle(context, body);
     }
-    catch (Exception ex)
-    {
-        Console.Error.WriteLine(ex);
-        context.Response.StatusCode = 500;
-    }
-    context.Response.Close();
-}
+});
+app.Run();
 
-void Handle(HttpListenerContext context)
+void Handle(HttpContext context, string body)
 {
-    HttpListenerRequest request = context.Request;
-    string path = request.Url!.AbsolutePath;
-    if (request.HttpMethod == "GET" && path.StartsWith("/images/"))
+    HttpRequest request = context.Request;
+    string path = request.Path.Value ?? "/";
+    if (request.Method == "GET" && path.StartsWith("/images/"))
     {
         int n = int.Parse(Path.GetFileNameWithoutExtension(path));
         Reply(context, 200, Convert.FromBase64String(images[n].Base64), "image/" + images[n].Format);
         return;
     }
-    if (request.HttpMethod == "GET" && path.StartsWith("/deliveries/"))
+    if (request.Method == "GET" && path.StartsWith("/deliveries/"))
     {
         bool stored = deliveries.TryGetValue(Uri.UnescapeDataString(path.Substring(12)), out XElement? delivery);
         Reply(context, stored ? 200 : 404, Encoding.UTF8.GetBytes(delivery?.ToString() ?? ""), "application/xml");
         return;
     }
-    string body = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
     if (path == "/driver/stops")
     {
         string? error = RecordStop(JsonDocument.Parse(body).RootElement);
@@ -73,7 +63,7 @@ void Handle(HttpListenerContext context)
     catch (System.Xml.XmlException)
     {
     }
-    if (request.QueryString["userid"] != userId || request.QueryString["passwd"] != password)
+    if (request.Query["userid"] != userId || request.Query["passwd"] != password)
         response = Failure("401", "Invalid user id or password.");
     else if (xml == null || xml.Name != "request")
         response = Failure("400", "The body is not a request.");
@@ -163,9 +153,9 @@ object[] Image(string base64, string format)
     return new object[] { new XElement("url", baseUrl + "images/" + (images.Count - 1) + "." + format), new XElement("base64", new XAttribute("format", format), base64) };
 }
 
-static void Reply(HttpListenerContext context, int status, byte[] bytes, string contentType)
+static void Reply(HttpContext context, int status, byte[] bytes, string contentType)
 {
     context.Response.StatusCode = status;
     context.Response.ContentType = contentType;
-    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+    context.Response.Body.WriteAsync(bytes, 0, bytes.Length).GetAwaiter().GetResult();
 }

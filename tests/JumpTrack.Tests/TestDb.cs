@@ -59,11 +59,12 @@ namespace JumpTrack.Tests
             return Convert.ToInt32(Query(sql, values).Rows[0][0]);
         }
 
-        /// <summary>Removes the orders of earlier tests, so a pass sees only this test's orders.</summary>
+        /// <summary>Removes the orders and attachments of earlier tests, so a pass sees only this test's orders.</summary>
         internal static void Reset()
         {
             Exec("DELETE FROM SalesOrderLines");
             Exec("DELETE FROM SalesOrders");
+            Exec("DELETE FROM Attachments");
         }
 
         /// <summary>An order with its delivery ID, "SONumber.1", and one line per (item, quantity).</summary>
