@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using JumpTrack.Core;
 using JumpTrackExtract;
 using Xunit;
@@ -107,10 +108,10 @@ namespace JumpTrack.Tests
         }
 
         [Fact]
-        public void LicenceAndSettingsChecksFailAndLogWhy()
+        public async Task LicenceAndSettingsChecksFailAndLogWhy()
         {
             int[] mark = TestDb.Mark();
-            Assert.False(new TelveNo.CheckLicense(Configs.DealerNumber).ValidateLicenseAPIAsync().Result);
+            Assert.False(await new TelveNo.CheckLicense(Configs.DealerNumber).ValidateLicenseAPIAsync());
             Assert.Equal("Check License", TestDb.LogSince(mark, "Error").Rows[0]["LogEvent"]);
 
             string config = Configs.DefaultSOConfig;
