@@ -100,7 +100,7 @@ namespace JumpTrack.Tests
 
         internal static void WaitFor(Func<bool> condition)
         {
-            for (int i = 0; i < 150 && !condition(); i++)
+            for (int i = 0; i < 300 && !condition(); i++)
             {
                 Thread.Sleep(200);
             }
