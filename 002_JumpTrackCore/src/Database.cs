@@ -8,6 +8,7 @@ namespace JumpTrack.Core
     using System;
     using System.Data;
     using System.Data.SqlClient;
+    using System.Runtime.CompilerServices;
     using System.Threading;
 
     /// <summary>
@@ -18,7 +19,8 @@ namespace JumpTrack.Core
 
         /// <summary>
         /// One shared connection for the whole process; every query helper below reuses it, so
-        /// callers on different threads share the same connection.
+        /// callers on different threads share the same connection. The methods that use it are
+        /// synchronized, so one thread at a time opens, replaces or runs a command on it.
         /// </summary>
         private static SqlConnection sqlcn = new SqlConnection();
         /// <summary>
@@ -29,6 +31,7 @@ namespace JumpTrack.Core
         private static string connectionString;
         private static string applicationPath;
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static bool InitConnection()
         {
             bool success = false;
@@ -66,6 +69,7 @@ namespace JumpTrack.Core
         }
 
         //Close the Connection at the End of Processing
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void CloseConnection()
         {
             // Closing an already closed connection is skipped so this can be called more than
@@ -77,9 +81,14 @@ namespace JumpTrack.Core
         }
 
         //Verify Connection is Open - Open if Closed
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void VerifyConnection()
         {
-            // Only a Closed state triggers a reopen; a Broken connection is left as it is.
+            // A Broken connection is closed first, so that it is opened again like a Closed one.
+            if (sqlcn.State == ConnectionState.Broken)
+            {
+                sqlcn.Close();
+            }
             if (sqlcn.State == ConnectionState.Closed)
             {
                 InitConnection();
@@ -87,9 +96,10 @@ namespace JumpTrack.Core
         }
 
         //call statement and return records effected. (i.e. UPDATE, INSERT, DELETE)
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static int ExecuteScript(string sQuery)
         {
-            // Any failure returns 0, which callers cannot tell apart from a statement that
+            // A failure is logged and thrown again, so callers cannot take it for a statement that
             // affected no rows.
             try
             {
@@ -106,13 +116,13 @@ namespace JumpTrack.Core
                 // SQL errors are written only to the database log as Info, unlike other failures,
                 // which also go to the event log as errors.
                 Log.Info("Connection", "Connection.cs", "ExecuteScript(" + sQuery + ")", Ex.Message, 0);
-                return 0;
+                throw;
             }
             catch (Exception Ex)
             {
                 Utils.LogEvent(Ex.Message, System.Diagnostics.EventLogEntryType.Error);
                 Log.Error("Connection", "Connection.cs", "ExecuteScript(" + sQuery + ")", Ex.Message, 0);
-                return 0;
+                throw;
             }
         }
 
@@ -126,6 +136,7 @@ namespace JumpTrack.Core
         }
 
         //Execute procedure
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void ExecuteProc(string ProcName, SqlCommand cmd)
         {
             // The caller owns cmd and its parameters; this only binds it to the shared connection
@@ -257,6 +268,7 @@ namespace JumpTrack.Core
         }
 
         //Get dataset from a command using a store proc
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static DataTable GetProcDataSet(string ProcName, SqlCommand cmd)
         {
             VerifyConnection();
@@ -294,6 +306,7 @@ namespace JumpTrack.Core
         }
 
         //Get DataSet from SQL Satement
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static DataSet GetDataSet(string sQuery)
         {
             VerifyConnection();
@@ -365,6 +378,7 @@ namespace JumpTrack.Core
         }
 
         //Get first row and column from SQL Satement
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static object GetValue(string sQuery)
         {
             // Returns null on error and DBNull or null when the query yields no value, so callers

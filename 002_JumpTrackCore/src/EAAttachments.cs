@@ -57,8 +57,8 @@ namespace JumpTrack.Core
             int dbID = 0;
             foreach (DataRow row in _dsResp.Rows)
             {
-                // Only the last returned row counts, and ids above 32767 overflow Int16.
-                dbID = Convert.ToInt16(row["DBFileID"]);
+                // Only the last returned row counts.
+                dbID = Convert.ToInt32(row["DBFileID"]);
             }
             // No id means nothing was registered, so the file keeps its original name.
             if (dbID > 0)

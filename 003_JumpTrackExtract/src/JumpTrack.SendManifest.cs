@@ -89,10 +89,11 @@ namespace JumpTrackExtract
         protected override void OnStart(string[] args)
         {
             base.OnStart(args);
-            this._BackgroundWorker.RunWorkerAsync();
             // HttpClient accepts a BaseAddress only before its first request, so it is set once
-            // per process start.
-            _JumpTrackClient.BaseAddress = new Uri(Configs.JumpTrackURL);
+            // per process, before the worker that sends can start.
+            if (_JumpTrackClient.BaseAddress == null)
+                _JumpTrackClient.BaseAddress = new Uri(Configs.JumpTrackURL);
+            this._BackgroundWorker.RunWorkerAsync();
         }
 
         protected override void OnStop()
@@ -131,8 +132,8 @@ namespace JumpTrackExtract
                         if (Configs.validDefaults)
                         {
                             RetrievePriviLixOrders();
-                            Thread.Sleep(sleepInterval);
                         }
+                        Thread.Sleep(sleepInterval);
 
                     }
                     else
@@ -208,8 +209,8 @@ namespace JumpTrackExtract
             string msg2 = string.Empty;
             string xmlOutput = string.Empty;
 
-            // GatherOrderData returns a partly filled order on error. An empty number means no
-            // request is made for this row.
+            // GatherOrderData returns the order with an empty number on error. An empty number
+            // means no request is made for this row.
             if (!string.IsNullOrWhiteSpace(order.number))
             {
                 try
@@ -221,17 +222,6 @@ namespace JumpTrackExtract
                     // An empty prefix and namespace pair stops the xmlns:xsi and xmlns:xsd
                     // declarations from being written on the root.
                     namespaces.Add("", "");
-
-                    XmlSerializer serializer = new XmlSerializer(typeof(request));
-                    var stream = new MemoryStream();
-                    XmlTextWriter writer = new XmlTextWriter(stream, Encoding.UTF8);
-
-
-
-                    serializer.Serialize(writer, exportManifest);
-
-                    byte[] utf8EncodedData = stream.GetBuffer();
-                    string test = string.Empty;
 
                     XmlDocument doc = new XmlDocument();
                     XPathNavigator nav = doc.CreateNavigator();
@@ -255,14 +245,6 @@ namespace JumpTrackExtract
                     }
 
                     xmlOutput = doc.OuterXml;
-
-                    string credentials = "userid=" + JTUserID + "passwd=" + JTPasswd;
-
-
-                    System.Net.WebRequest jtRequest = System.Net.WebRequest.Create(_JumpTrackClient.BaseAddress + "?userid=" + JTUserID + "&passwd=" + JTPasswd);
-
-                    jtRequest.Method = "POST";
-                    jtRequest.Timeout = 1000000;
 
                     HttpContent myContent = new StringContent(xmlOutput.ToString(), Encoding.UTF8, "application/xml");
 
@@ -289,22 +271,7 @@ namespace JumpTrackExtract
                     var action = xelement.Element("results")?.Element("manifest")?.Element("delivery")?.Attribute("op")?.Value;
 
 
-                    test = HttpUtility.UrlEncode(utf8EncodedData);
-
-                    credentials += test;
-
-
-                    byte[] stringData = Encoding.UTF8.GetBytes(credentials);
-                    jtRequest.ContentType = "text / xml; encoding = 'utf-8'";
-                    jtRequest.ContentLength = stringData.Length;
-                    var stream2 = jtRequest.GetRequestStream();
-                    stream2.Write(stringData, 0, stringData.Length);
-                    stream2.Close();
-
-                    // Get the response
-                    System.Net.WebResponse saveResponse = jtRequest.GetResponse();
-
-                    var status = ((HttpWebResponse)saveResponse).StatusCode;
+                    var status = result.StatusCode;
 
 
                     if (status != HttpStatusCode.OK)
@@ -319,7 +286,7 @@ namespace JumpTrackExtract
                     }
 
 
-                    if (success != "full" && status == HttpStatusCode.OK)
+                    else if (success != "full" && status == HttpStatusCode.OK)
                     // if the response was 200 but not a full success log the issue and move on.
 
                     {
@@ -348,22 +315,13 @@ namespace JumpTrackExtract
                         Log.Info("Submit to JumpTrack", "JumpTrackSendManifest.cs", msg1, msg2, logId);
                         UpdateEAOrder(row);
                     }
-
-
-
-                    // Cleanup the streams and the response.
-                    Stream  datastream = saveResponse.GetResponseStream();
-                    StreamReader reader = new StreamReader(datastream);
-                    string responseFromServer = reader.ReadToEnd();
-                    reader.Close();
-                    datastream.Close();
-                    saveResponse.Close();
                 }
                 catch (WebException webEx)
                 {
                     // The error body is read only when the server sent a response with the
                     // exception.
                     string returnResp = webEx.Response != null ? new StreamReader(webEx.Response.GetResponseStream()).ReadToEnd() : string.Empty;
+                    webEx.Response?.Close();
                     msg1 = order.stop.delivery.id;
                     msg2 = "Error sending order to JumpTrack.  Message: " + webEx.Message;
                     msg2 = msg2 + "-" + returnResp;
@@ -401,7 +359,7 @@ namespace JumpTrackExtract
         #region Gather Order Data
         /// <summary>
         /// Maps a header row and its detail rows into the manifest tree. On any failure it logs and
-        /// returns whatever was filled so far, and the caller checks number.
+        /// returns the order with an empty number, so the caller sends nothing for it.
         /// </summary>
         private requestManifest GatherOrderData(DataRow row)
         {
@@ -494,6 +452,7 @@ namespace JumpTrackExtract
                 ecimsg = order.number;
                 msg1 = ("Error gathering order header data");
                 Log.Error("Submit to JumpTrack", "JumpTrackSendManifest.cs", ecimsg, msg1, 0);
+                order.number = string.Empty;
 
             }
 

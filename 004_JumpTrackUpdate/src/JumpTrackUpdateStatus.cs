@@ -78,14 +78,15 @@ namespace JumpTrackUpdate
         }
 
         /// <summary>
-        /// The worker starts before BaseAddress is set; the first request only happens after the
-        /// connection and licence checks, which gives the assignment time to land first.
+        /// BaseAddress is set before the worker starts, and once per process: HttpClient accepts
+        /// it only before its first request.
         /// </summary>
         protected override void OnStart(string[] args)
         {
             base.OnStart(args);
+            if (_JumpTrackClient.BaseAddress == null)
+                _JumpTrackClient.BaseAddress = new Uri(Configs.JumpTrackURL);
             this._BackgroundWorker.RunWorkerAsync();
-            _JumpTrackClient.BaseAddress = new Uri(Configs.JumpTrackURL);
         }
 
         /// <summary>
@@ -105,17 +106,16 @@ namespace JumpTrackUpdate
         /// </summary>
         private async void DoWork(object sender, DoWorkEventArgs e)
         {
-            // Stop() does not return from this method, so the loop below still starts even when
-            // the connection fails.
+            // When the connection fails the service stops, and no pass runs.
             if (!cn.InitConnection())
             {
                 Stop();
+                return;
             }
 
             CheckLicense licenseCheck = new CheckLicense(Configs.DealerNumber);
-            // e.Cancel is never set here; CancelAsync only sets CancellationPending, so this loop
-            // ends only when the process stops.
-            while (!e.Cancel)
+            // OnStop's CancelAsync sets CancellationPending, which ends the loop at its next check.
+            while (!this._BackgroundWorker.CancellationPending)
             {
                 // The interval is read again on each pass, so a config change applies from the
                 // next sleep. A setting of 30 gives 30 × 60 000 = 1 800 000 ms.
@@ -145,7 +145,13 @@ namespace JumpTrackUpdate
                     Thread.Sleep(sleepInterval);
                 }
 
-                TrimLogs();
+                // ExecuteProc logs a failed trim itself; what escapes it (a failure while logging)
+                // must not end the service.
+                try
+                {
+                    TrimLogs();
+                }
+                catch { }
                 Thread.Sleep(sleepInterval);
             }
         }
@@ -231,10 +237,6 @@ namespace JumpTrackUpdate
                 // below, so logged failures show exactly what was sent.
                 xmlOutput = xmlDoc.OuterXml;
 
-                var jtRequest = WebRequest.Create(_JumpTrackClient.BaseAddress + "?" + "userid=" + JTUserID + "&" + "passwd=" + JTPasswd);
-                jtRequest.Method = "POST";
-                jtRequest.Timeout = 1000000;
-
                 var content = new StringContent(xmlOutput.ToString(), Encoding.UTF8, "application/xml");
                 EAAttachments attachments = new EAAttachments();
 
@@ -249,12 +251,8 @@ namespace JumpTrackUpdate
 
                 //Endpoint response return and parse
                 XElement xdoc = XElement.Parse(jtClientResult);
-                // This is a second POST of the same URL with an empty body, used only to get a
-                // status code for the API log. It blocks, and a failure here throws WebException
-                // after the first response has already been read. The response is closed, or its
-                // connection stays taken and a later request waits for a free one.
-                HttpStatusCode statusCode;
-                using (var statusResponse = (HttpWebResponse)jtRequest.GetResponse()) statusCode = statusResponse.StatusCode;
+                // The status code for the API log is the one of this response.
+                HttpStatusCode statusCode = jtClientResponse.StatusCode;
 
                 //Check if response results returned a report with a delivery-stop line - indicating that the deliver was successful at the least some of what was ordered
                 var reportResults = xdoc.Elements("results").Elements("report").Elements("stop-notification").Elements("delivery-stop");
@@ -313,9 +311,7 @@ namespace JumpTrackUpdate
                                 long size = 0;
                                 size = fi.Length;
 
-                                // Lines are always read from the first delivery element of the
-                                // stop, whichever delivery the enclosing loop is on.
-                                foreach (var deliveredItem in stop.Element("delivery").Elements("delivery-line"))
+                                foreach (var deliveredItem in delivery.Elements("delivery-line"))
                                 {
                                     // qty-target and qty-final must be present and hold integers;
                                     // otherwise the parse throws and aborts the order.
@@ -326,8 +322,9 @@ namespace JumpTrackUpdate
                                     string partialReason = deliveredItem.Element("partial-reason") == null ? "" : deliveredItem.Element("partial-reason").Value;
 
                                     // With N photos, each line writes N log rows, one per photo
-                                    // URL. Each photo is also written and attached again for every
-                                    // line.
+                                    // URL. Each photo is written and attached once, with the
+                                    // delivery's first line.
+                                    bool firstLine = deliveredItem == delivery.Element("delivery-line");
                                     if (delivery.Elements("driver-photo").Any())
                                     {
                                         foreach (var photo in delivery.Elements("driver-photo"))
@@ -348,28 +345,34 @@ namespace JumpTrackUpdate
                                             byte[] driverBytes = Convert.FromBase64String(driverPhotoBase64String);
 
                                             EnsurePlainFileName(driverFile);
-                                            File.WriteAllBytes(attachmentPath + driverFile, driverBytes);
-                                            FileInfo _fi = new FileInfo(driverFilePath);
                                             long _size = 0;
-                                            _size = _fi.Length;
+                                            if (firstLine)
+                                            {
+                                                File.WriteAllBytes(attachmentPath + driverFile, driverBytes);
+                                                FileInfo _fi = new FileInfo(driverFilePath);
+                                                _size = _fi.Length;
+                                            }
 
                                             //Update the log with a row per line served
                                             CreateStopLogEntry(batchID, signedBy, signedDate, imageUrl, orderNumber, poNumber, status, deliveryNote
                                             , driverPhotoUrl, qtyTarget, qtyDelivered, item, serialNumber, partialReason);
 
                                             //Attach the driver photo to the order
-                                            try
+                                            if (firstLine)
                                             {
-                                                attachments.CreateFileAttachment(driverContentType, driverFileName, driverExt, driverDescription,
-                                                    "Sales Orders", orderNumber, attachmentPath, _size, Configs.EAUserID);
-                                            }
-                                            catch (Exception ex)
-                                            {
-                                                //Log this error too - don't want to stop bc of a driver photo attachment error
-                                                sWhere = orderNumber;
-                                                detailDescr = "Error attaching driver photo " + driverFile + " from JumpTrack: " + ex.Message;
-                                                detailDescr = detailDescr + "-" + xmlOutput;
-                                                Log.Error("Update Order", "JumpTrackUpdateStatus.cs", sWhere, detailDescr, 0);
+                                                try
+                                                {
+                                                    attachments.CreateFileAttachment(driverContentType, driverFileName, driverExt, driverDescription,
+                                                        "Sales Orders", orderNumber, attachmentPath, _size, Configs.EAUserID);
+                                                }
+                                                catch (Exception ex)
+                                                {
+                                                    //Log this error too - don't want to stop bc of a driver photo attachment error
+                                                    sWhere = orderNumber;
+                                                    detailDescr = "Error attaching driver photo " + driverFile + " from JumpTrack: " + ex.Message;
+                                                    detailDescr = detailDescr + "-" + xmlOutput;
+                                                    Log.Error("Update Order", "JumpTrackUpdateStatus.cs", sWhere, detailDescr, 0);
+                                                }
                                             }
                                         }
                                     }
@@ -414,6 +417,7 @@ namespace JumpTrackUpdate
             {
                 // When the failure has an HTTP response, its body is included in the log entry.
                 var resp = ex.Response == null ? string.Empty : new StreamReader(ex.Response.GetResponseStream()).ReadToEnd();
+                ex.Response?.Close();
                 sWhere = order.number;
                 detailDescr = "Error retrieving deliveries from JumpTrack.  Message: " + ex.Message;
                 detailDescr = detailDescr + "-" + resp;

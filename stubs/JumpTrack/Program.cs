@@ -7,7 +7,8 @@
 //   POST /driver/stops  (the driver's handheld app, not rebuilt) records a finished stop for a stored
 //     delivery, JSON: {"delivery":"1001.1","signedBy":"..","signature":"<base64>","format":"png",
 //     "delivered":{"<product-no>":qty,..},"photo":"<base64>","photoFormat":"jpg","note":"..",
-//     "partialReason":".."} (photo, note and partialReason optional).
+//     "partialReason":".."} (photo, note and partialReason optional); "delivery" may also be an
+//     array of ids, for one stop that serves several deliveries under one signature.
 //   GET /images/<n>.<format>  serves the images that stops carry; GET /deliveries/<id> a stored delivery.
 // Usage: JumpTrack PORT USERID PASSWORD
 using System.Text;
@@ -115,9 +116,20 @@ XElement Report(XElement notification)
 
 string? RecordStop(JsonElement stop)
 {
-    string id = stop.GetProperty("delivery").GetString() ?? "";
-    if (!deliveries.TryGetValue(id, out XElement? stored)) return "Unknown delivery id " + id;
-    XElement sent = stored.Element("delivery")!;
+    JsonElement ids = stop.GetProperty("delivery");
+    var stopIds = ids.ValueKind == JsonValueKind.Array ? ids.EnumerateArray().Select(id => id.GetString() ?? "").ToList() : new List<string> { ids.GetString() ?? "" };
+    string? unknown = stopIds.FirstOrDefault(id => !deliveries.ContainsKey(id));
+    if (unknown != null) return "Unknown delivery id " + unknown;
+    var signature = new XElement("signature", new XElement("name", stop.GetProperty("signedBy").GetString()),
+        new XElement("date", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss")),
+        new XElement("image", Image(stop.GetProperty("signature").GetString()!, stop.GetProperty("format").GetString()!)));
+    stops.Add((new XElement("delivery-stop", signature, stopIds.Select(id => Delivery(stop, id))), false));
+    return null;
+}
+
+XElement Delivery(JsonElement stop, string id)
+{
+    XElement sent = deliveries[id].Element("delivery")!;
     int target = 0, final = 0;
     var delivery = new XElement("delivery", new XAttribute("type", (string?)sent.Attribute("type") ?? ""),
         new XElement("id", id), new XElement("delivery-po", (string?)sent.Element("delivery-po") ?? ""));
@@ -140,11 +152,7 @@ string? RecordStop(JsonElement stop)
     delivery.Add(lines);
     if (stop.TryGetProperty("photo", out JsonElement photo))
         delivery.Add(new XElement("driver-photo", Image(photo.GetString()!, stop.GetProperty("photoFormat").GetString()!)));
-    var signature = new XElement("signature", new XElement("name", stop.GetProperty("signedBy").GetString()),
-        new XElement("date", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss")),
-        new XElement("image", Image(stop.GetProperty("signature").GetString()!, stop.GetProperty("format").GetString()!)));
-    stops.Add((new XElement("delivery-stop", signature, delivery), false));
-    return null;
+    return delivery;
 }
 
 object[] Image(string base64, string format)

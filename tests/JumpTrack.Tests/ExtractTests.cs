@@ -73,10 +73,14 @@ namespace JumpTrack.Tests
             Assert.Equal(new[] { first, second }, TestDb.Query("SELECT JumpTrackID FROM SalesOrders WHERE JumpTrackID IS NOT NULL ORDER BY 1").Rows.Cast<System.Data.DataRow>().Select(r => r[0]));
             Assert.Equal(2, TestDb.ApiLogSince(mark).Rows.Cast<System.Data.DataRow>().Count(r => r["ResponseText"].ToString().Contains("op=\"add\"")));
 
+            // An order whose lines can't be gathered (a quantity above 255) is not sent at all.
+            TestDb.Order("E104", Configs.EAReadyForDelivery, "PAPER", 300);
             mark = TestDb.Mark();
             ExtractService.Started.Pass();
             Thread.Sleep(1000);
             Assert.Empty(TestDb.ApiLogSince(mark).Rows);
+            Assert.Equal("E104", TestDb.LogSince(mark, "Error").Rows[0]["LogMessage1"]);
+            Assert.False(Sent("E104"));
         }
 
         [Fact]

@@ -107,8 +107,8 @@ namespace JumpTrack.Tests
             Assert.True(condition(), "timed out");
         }
 
-        /// <summary>The driver's handheld call to the JumpTrack stand-in: a finished stop.</summary>
-        internal static void DriverStop(string deliveryId, string signature, JObject delivered, string photo = null, string partialReason = null)
+        /// <summary>The driver's handheld call to the JumpTrack stand-in: a finished stop, for one delivery id or an array of them.</summary>
+        internal static void DriverStop(JToken deliveryId, string signature, JObject delivered, string photo = null, string partialReason = null)
         {
             var stop = new JObject { ["delivery"] = deliveryId, ["signedBy"] = "Pat Receiver", ["signature"] = signature, ["format"] = "png", ["delivered"] = delivered };
             if (photo != null)

@@ -75,13 +75,14 @@ namespace JumpTrack.Tests
             SendOrders();
             TestDb.DriverStop(full, TestDb.Base64("signature U101"), new JObject { ["PAPER"] = 3, ["PRINTER"] = 1 }, TestDb.Base64("photo U101"));
             TestDb.DriverStop(partial, TestDb.Base64("signature U102"), new JObject { ["TONER"] = 1 }, partialReason: "Damaged box");
+            TestDb.Exec("SELECT setval(pg_get_serial_sequence('attachments', 'dbfileid'), 32767)");
             int[] mark = TestDb.Mark();
 
             UpdateService.Started.Pass();
             TestDb.WaitFor(() => Status("U101") == Configs.EADeliveryCompleted && Status("U102") == Configs.EAPartialDelivery);
 
             DataTable attachments = Attachments();
-            Assert.Equal(new[] { "U101:U101d1.jpg", "U101:U101d1.jpg", "U101:U101s1.png", "U102:U102s1.png" },
+            Assert.Equal(new[] { "U101:U101d1.jpg", "U101:U101s1.png", "U102:U102s1.png" },
                 attachments.Rows.Cast<DataRow>().Select(r => r["LinkID"] + ":" + r["FileName"]).OrderBy(s => s));
             foreach (DataRow row in attachments.Rows)
             {
@@ -89,7 +90,7 @@ namespace JumpTrack.Tests
                 string saved = Path.Combine(TestDb.AttachmentFolder(), Path.GetFileNameWithoutExtension(name) + "_" + row["DBFileID"] + "_0" + Path.GetExtension(name));
                 Assert.Equal((name.Contains("d1") ? "photo " : "signature ") + row["LinkID"], File.ReadAllText(saved, Encoding.UTF8));
             }
-            Assert.Equal(4, TestDb.Files("U10").Length);
+            Assert.Equal(3, TestDb.Files("U10").Length);
             Assert.Equal(new[] { "U101.1 PAPER 3 3 ", "U101.1 PRINTER 1 1 ", "U102.1 TONER 4 1 Damaged box" },
                 TestDb.Query("SELECT OrderNumber || ' ' || Item || ' ' || QtyTarget || ' ' || QtyDelivered || ' ' || PartialReason FROM _jumpTrack.StopResponseLog " +
                     "WHERE OrderNumber IN (@p0, @p1) ORDER BY 1", full, partial).Rows.Cast<DataRow>().Select(r => r[0]));
@@ -102,9 +103,26 @@ namespace JumpTrack.Tests
             TestDb.WaitFor(() => TestDb.ApiLogSince(mark).Rows.Count == 1);
             Assert.Equal(Configs.EADeliveryCompleted, Status("U101"));
             Assert.Equal(Configs.EAPartialDelivery, Status("U102"));
-            Assert.Equal(4, Attachments().Rows.Count);
-            Assert.Equal(4, TestDb.Files("U10").Length);
+            Assert.Equal(3, Attachments().Rows.Count);
+            Assert.Equal(3, TestDb.Files("U10").Length);
             Assert.Equal(3, TestDb.Count("SELECT count(*) FROM _jumpTrack.StopResponseLog WHERE OrderNumber IN (@p0, @p1)", full, partial));
+        }
+
+        [Fact]
+        public void StopServingTwoDeliveriesLogsTheLinesOfEach()
+        {
+            string first = TestDb.Order("U501", Configs.EAReadyForDelivery, "PAPER", 2);
+            string second = TestDb.Order("U502", Configs.EAReadyForDelivery, "TONER", 4, "STAPLES", 1);
+            SendOrders();
+            TestDb.DriverStop(new JArray(first, second), TestDb.Base64("signature U50"), new JObject { ["PAPER"] = 2, ["TONER"] = 1, ["STAPLES"] = 1 });
+
+            UpdateService.Started.Pass();
+            TestDb.WaitFor(() => Status("U501") == Configs.EADeliveryCompleted);
+            Assert.Equal(Configs.EAPartialDelivery, Status("U502"));
+            Assert.Equal(new[] { "U501.1 PAPER 2 2", "U502.1 STAPLES 1 1", "U502.1 TONER 4 1" },
+                TestDb.Query("SELECT OrderNumber || ' ' || Item || ' ' || QtyTarget || ' ' || QtyDelivered FROM _jumpTrack.StopResponseLog " +
+                    "WHERE OrderNumber IN (@p0, @p1) ORDER BY 1", first, second).Rows.Cast<DataRow>().Select(r => r[0]));
+            Assert.Equal(new[] { "U501:U501s1.png", "U502:U502s1.png" }, Attachments().Rows.Cast<DataRow>().Select(r => r["LinkID"] + ":" + r["FileName"]).OrderBy(s => s));
         }
 
         [Fact]
