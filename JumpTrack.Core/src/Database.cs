@@ -5,7 +5,6 @@ using Crypto.Crypto;
 
 namespace JumpTrack.Core
 {
-    using System;
     using System.Data;
     using System.Data.SqlClient;
     using System.Runtime.CompilerServices;
@@ -106,9 +105,6 @@ namespace JumpTrack.Core
                 VerifyConnection();
 
                 SqlCommand cmd = new SqlCommand(sQuery, sqlcn);
-                cmd.CommandText = sQuery;
-
-                cmd.Connection = sqlcn;
                 return cmd.ExecuteNonQuery();
             }
             catch (SqlException Ex)

@@ -17,20 +17,17 @@ namespace JumpTrack.Core
             // just a backslash.
             string sql = "SELECT value FROM CoRegValues Where Name = 'DBFilesLocationPath'";
             string filePath = string.Empty;
-            DataSet ds;
-            string temp;
 
-            ds = Database.GetDataSet(sql);
+            DataSet ds = Database.GetDataSet(sql);
             // Throws if the query failed, because the data set then has no tables.
             foreach (DataRow row in ds.Tables[0].Rows)
             {
                 filePath = Convert.ToString(row["value"]);
             }
 
-            temp = filePath;
             if (!filePath.EndsWith("\\"))
             {
-                filePath = temp + "\\";
+                filePath += "\\";
             }
             return filePath;
         }
@@ -65,7 +62,7 @@ namespace JumpTrack.Core
             {
                 string oldName = filePath + fileName + fileType;
                 // Example: "pod" + ".pdf" with id 42 becomes "pod_42_0.pdf" in the same folder.
-                string newName = filePath + fileName + "_" + Convert.ToString(dbID) + "_" + "0" + fileType;
+                string newName = filePath + fileName + "_" + Convert.ToString(dbID) + "_0" + fileType;
                 // Throws if the target name already exists or the source is missing.
                 File.Move(oldName, newName);
             }

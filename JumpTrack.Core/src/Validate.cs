@@ -46,7 +46,7 @@ namespace JumpTrack.Core
                 try
                 {
                     System.IO.DirectoryInfo dirInfo = new System.IO.DirectoryInfo(filePath);
-                    System.IO.DirectoryInfo[] subDir = dirInfo.GetDirectories();
+                    dirInfo.GetDirectories();
                     success = true;
                 }
                 catch
