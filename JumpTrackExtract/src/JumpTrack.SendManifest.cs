@@ -176,8 +176,7 @@ namespace JumpTrackExtract
             var sqlCmd = new SqlCommand();
             cn.ProcCommand.AddParam("@ReadyStatus", eaStatus, ParameterDirection.Input, sqlCmd);
             cn.ProcCommand.AddParam("@JTVersion", Version, ParameterDirection.Input, sqlCmd);
-            var dataTbl = new DataTable();
-            dataTbl = cn.GetProcDataSet("_jumpTrack.cuJumpTrack_GetSalesOrdersToSendToJumpTrack", sqlCmd);
+            var dataTbl = cn.GetProcDataSet("_jumpTrack.cuJumpTrack_GetSalesOrdersToSendToJumpTrack", sqlCmd);
             DataRow dr = null;
             for (var i = 0; i < dataTbl.Rows.Count; i++)
             {
@@ -197,14 +196,13 @@ namespace JumpTrackExtract
         private async void SendOrderToJumpTrack(DataRow row)
         {
             int logId = 0;
-            var order = new JumpTrackExtract.Models.requestManifest();
 
             string URI = _JumpTrackClient.BaseAddress + "?userid=" + JTUserID + "&passwd=" + JTPasswd;
             // Address without the password, used in log entries.
             string logURI = _JumpTrackClient.BaseAddress + "?userid=" + JTUserID;
             // Gathering main API elements
 
-            order = GatherOrderData(row);
+            var order = GatherOrderData(row);
             string msg1 = string.Empty;
             string msg2 = string.Empty;
             string xmlOutput = string.Empty;
@@ -230,8 +228,8 @@ namespace JumpTrackExtract
                     {
                         using (XmlWriter xmlWriter = nav.AppendChild())
                         {
-                            var serializer2 = new XmlSerializer(exportManifest.GetType());
-                            serializer2.Serialize(xmlWriter, exportManifest, namespaces);
+                            var serializer = new XmlSerializer(exportManifest.GetType());
+                            serializer.Serialize(xmlWriter, exportManifest, namespaces);
                         }
                     }
 
@@ -246,9 +244,7 @@ namespace JumpTrackExtract
 
                     xmlOutput = doc.OuterXml;
 
-                    HttpContent myContent = new StringContent(xmlOutput.ToString(), Encoding.UTF8, "application/xml");
-
-                    HttpResponseMessage response = new HttpResponseMessage();
+                    HttpContent myContent = new StringContent(xmlOutput, Encoding.UTF8, "application/xml");
 
                     HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Post, new Uri(URI))
                     {
@@ -256,7 +252,7 @@ namespace JumpTrackExtract
                     };
 
                     var result = await _JumpTrackClient.SendAsync(message);
-                    string jtResponse = await (result.Content.ReadAsStringAsync());
+                    string jtResponse = await result.Content.ReadAsStringAsync();
 
                     // A reply that is not XML makes Parse throw, and the general catch logs it.
                     XElement xelement = XElement.Parse(jtResponse);
@@ -450,7 +446,7 @@ namespace JumpTrackExtract
             catch
             {
                 ecimsg = order.number;
-                msg1 = ("Error gathering order header data");
+                msg1 = "Error gathering order header data";
                 Log.Error("Submit to JumpTrack", "JumpTrackSendManifest.cs", ecimsg, msg1, 0);
                 order.number = string.Empty;
 
