@@ -190,8 +190,7 @@ namespace JumpTrackUpdate
         /// </summary>
         private async void GetSalesOrdersFromJumpTrack(DataRow row)
         {
-            JumpTrackUpdate.Models.requestReport order = new JumpTrackUpdate.Models.requestReport();
-            order = GatherOrderData(row);
+            JumpTrackUpdate.Models.requestReport order = GatherOrderData(row);
             int logHeaderKey = 0;
             // A batch id taken from the clock to the second, for example 250314093005 for 14 March
             // 2025 at 09:30:05. Orders started in the same second share one id, and UpdateEAOrder
@@ -203,8 +202,8 @@ namespace JumpTrackUpdate
             string xmlOutput = string.Empty;
             // The credentials travel in the query string; logURI is the masked copy used for
             // logging, so only logURI may be written to logs.
-            string URI = _JumpTrackClient.BaseAddress + "?" + "userid=" + JTUserID + "&" + "passwd=" + JTPasswd;
-            string logURI = _JumpTrackClient.BaseAddress + "?" + "userid=" + JTUserID + "&" + "passwd=********";
+            string URI = _JumpTrackClient.BaseAddress + "?userid=" + JTUserID + "&passwd=" + JTPasswd;
+            string logURI = _JumpTrackClient.BaseAddress + "?userid=" + JTUserID + "&passwd=********";
 
             try
             {
@@ -237,10 +236,10 @@ namespace JumpTrackUpdate
                 // below, so logged failures show exactly what was sent.
                 xmlOutput = xmlDoc.OuterXml;
 
-                var content = new StringContent(xmlOutput.ToString(), Encoding.UTF8, "application/xml");
+                var content = new StringContent(xmlOutput, Encoding.UTF8, "application/xml");
                 EAAttachments attachments = new EAAttachments();
 
-                HttpRequestMessage requestJT = new HttpRequestMessage(new HttpMethod("POST"), new Uri(URI))
+                HttpRequestMessage requestJT = new HttpRequestMessage(HttpMethod.Post, new Uri(URI))
                 {
                     Content = content
                 };
@@ -259,7 +258,7 @@ namespace JumpTrackUpdate
 
                 if (reportResults.Any())
                 {
-                    var stopResults = xdoc.Element("results").Element("report").Element("stop-notification").Elements("delivery-stop").Select(delivery => delivery);
+                    var stopResults = xdoc.Element("results").Element("report").Element("stop-notification").Elements("delivery-stop");
 
                     foreach (var stop in stopResults)
                     {
@@ -286,8 +285,7 @@ namespace JumpTrackUpdate
                                 // for a signature, "d" for a photo. For example, 1234.5 becomes
                                 // 1234s5.png. A second image for the same order overwrites the
                                 // first.
-                                string signatureFileName = orderNumber;
-                                signatureFileName = signatureFileName.Replace(".", "s");
+                                string signatureFileName = orderNumber.Replace(".", "s");
                                 string signatureExt = "." + signatureImageFormat;
                                 string signatureDescription = orderNumber + ": Signed by " + signedBy + " on " + signedDate;
 
@@ -308,8 +306,7 @@ namespace JumpTrackUpdate
                                 // with a separator.
                                 File.WriteAllBytes(attachmentPath + signatureFile, signatureBytes);
                                 FileInfo fi = new FileInfo(filePath);
-                                long size = 0;
-                                size = fi.Length;
+                                long size = fi.Length;
 
                                 foreach (var deliveredItem in delivery.Elements("delivery-line"))
                                 {
@@ -333,8 +330,7 @@ namespace JumpTrackUpdate
                                             string driverPhotoBase64String = photo.Element("base64").Value;
                                             string driverPhotoImageFormat = photo.Element("base64").Attribute("format").Value;
 
-                                            string driverFileName = orderNumber;
-                                            driverFileName = driverFileName.Replace(".", "d");
+                                            string driverFileName = orderNumber.Replace(".", "d");
                                             string driverExt = "." + driverPhotoImageFormat;
                                             string driverDescription = orderNumber + ": Driver photo";
 
